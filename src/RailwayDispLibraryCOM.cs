@@ -580,4 +580,143 @@ namespace RailwayDispLibrary {
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern void WriteFrame([In] IntPtr writerID);
     }
+
+    /// <summary>
+    /// The engine's own interface: the members of RailwayDispExClass in the class's order, which is
+    /// the vtable order.
+    /// </summary>
+    [GuidAttribute("1FDB7A3E-0289-4A1A-9A2C-6D5135E0A87F")]
+    [ComImport]
+    [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IRailwayDispEx {
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void AddSlave([In] [MarshalAs(UnmanagedType.Interface)] RailwayDispEx slavePtr);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void AnalyseFrame([In] uint mode);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void CloseStream();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void CloseWindow([In] ref sbyte name);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void CreateVideoWriter([In] ref sbyte fileName, [In] ref sbyte fourcc, [In] double fps, [In] short height, [In] short width, [In] int quality, [In] short mode, out IntPtr writerID);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void DeleteSlave([In] [MarshalAs(UnmanagedType.Interface)] RailwayDispEx slavePtr);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetCurrentFrame([In] [Out] ref uint currFrame);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetCurrentSettings([In] [Out] ref _Settings set);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetFindedBoardZone([In] [Out] ref short x, [In] [Out] ref short y, [In] [Out] ref short width, [In] [Out] ref short height, [In] [Out] ref float ratio);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetFrameImage([In] [Out] ref byte buffer, [In] uint bufferSize, [In] short quality, [In] [Out] ref uint compSize, [In] uint mode);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetLastError([In] [Out] ref sbyte errMsg);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetRecAccuracy([In] [Out] ref float accuracy);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetRecNumberStr([In] [Out] ref sbyte sNumber, [In] [Out] ref short type);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetRecUniq([In] [Out] ref _GETRECUNIQ gru);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetSourceFrameInfo([In] [Out] ref short height, [In] [Out] ref short width, [In] [Out] ref short channels);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetTrainSpeed([In] [Out] ref float speedV);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void GetWagonID([In] [Out] ref short wagonID);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void IsSignalDetected([In] [Out] ref int checkResult, [In] [Out] ref int noSignalFrames);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void LoadCurrentSettings();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void LoadSettings([In] ref _Settings set);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void LoadSettingsFromFile([In] ref sbyte iniFileName);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void OpenMemoryStream([In] ref byte buffer, [In] short height, [In] short width, [In] uint maxLength, [In] uint mode, [In] IntPtr boardInputsCfg);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void OpenStream([In] ref sbyte fileName, [In] uint mode, [In] IntPtr boardInputsCfg);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void PushEvent([In] uint eventType, [In] IntPtr eventValue);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void PushFrameMem();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void QueryEvent(out uint eventType, out IntPtr eventData);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void RecognizeFrame();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void ReleaseVideoWriter([In] IntPtr writerID);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void SaveFrame([In] ref sbyte fileName, [In] short mode);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void SetErrorMode([In] uint errMode);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void SetProcessMode([In] float fps, [In] uint mode, [In] IntPtr scanParams);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void ShowWindow([In] ref sbyte name, [In] short x, [In] short y);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void ShowWindowOwn([In] ref uint hWnd, [In] ref sbyte name, [In] uint mode);
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void Start();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void Stop();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void WaitForCompletion();
+
+        [MethodImplAttribute(MethodImplOptions.InternalCall)]
+        void WriteFrame([In] IntPtr writerID);
+    }
+
+    /// <summary>
+    /// The coclass interface: new RailwayDispEx() creates a RailwayDispExClass.
+    /// </summary>
+    [GuidAttribute("1FDB7A3E-0289-4A1A-9A2C-6D5135E0A87F")]
+    [ComImport]
+    [CoClass(typeof(RailwayDispExClass))]
+    public interface RailwayDispEx : IRailwayDispEx, IRailwayDispExEvents_Event {
+    }
+
+    /// <summary>
+    /// The engine declares no events; these two only make the declarations whole.
+    /// </summary>
+    public interface IRailwayDispExEvents {
+    }
+
+    public interface IRailwayDispExEvents_Event {
+    }
 }
