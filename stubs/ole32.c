@@ -69,12 +69,10 @@ static unsigned ppm(Engine *e, unsigned char *out) {
   if (out) memcpy(out, head, n), memcpy(out + n, frame(e), frameSize(e));
   return n + frameSize(e);
 }
-static int save(Engine *e, FILE *f) {
-  NEED;
+static void save(Engine *e, FILE *f) {
   unsigned char *b = malloc(ppm(e, NULL));
   fwrite(b, 1, ppm(e, b), f);
   free(b);
-  return 0;
 }
 static void push(Engine *e, unsigned type, void *data, const char *txt) {
   Ev *v = calloc(1, sizeof *v), **p;
@@ -266,7 +264,7 @@ static int CreateVideoWriter(Obj *o, const char *fileName, const char *fourcc, d
   *writerID = fopen(fileName, "wb");
   return *writerID ? 0 : fail(o->e, "cannot write %s", fileName);
 }
-static int WriteFrame(Obj *o, FILE *writerID) { return save(o->e, writerID); }
+static int WriteFrame(Obj *o, FILE *writerID) { ENGINE; NEED; save(e, writerID); return 0; }
 static int ReleaseVideoWriter(Obj *o, FILE *writerID) { fclose(writerID); return 0; }
 static int LoadSettings(Obj *o, void *set) { memcpy(o->e->set, set, sizeof o->e->set); return 0; }
 static int GetCurrentSettings(Obj *o, void *set) { memcpy(set, o->e->set, sizeof o->e->set); return 0; }
