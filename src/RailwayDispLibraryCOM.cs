@@ -113,10 +113,10 @@ namespace RailwayDispLibrary {
         void LoadSettingsFromFile([In] ref sbyte iniFileName);
 
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
-        void Next();
+        void NewWagonHandler();
 
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
-        void NewWagonHandler();
+        void Next();
 
         /// <summary>
         /// As with the other buffers, only the address is passed; the array must be at least as

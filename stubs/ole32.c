@@ -411,7 +411,7 @@ static void *VT_OLD[] = {QueryInterface, AddRef, Release, AddSlave, AnalyseFrame
   ClearWagonNumberList, CloseStream, CloseWindow, CreateVideoWriter, DecCurrFrame, DeleteSlave, GetCurrentFrame,
   GetCurrentSettings, GetFindedBoardZone, GetFrameImage, GetLastError, GetRecAccuracy, GetRecNumber,
   GetRecNumberStr, GetRecUniq, GetSourceFrameInfo, GetTrainSpeed, GetWagonID, StepOn, IsSignalDetected,
-  LoadCurrentSettings, LoadSettings, LoadSettingsFromFile, Next, NewWagonHandler, OpenMemoryStream, OpenStream,
+  LoadCurrentSettings, LoadSettings, LoadSettingsFromFile, NewWagonHandler, Next, OpenMemoryStream, OpenStream,
   StepOn, RecognizeFrame, ReleaseVideoWriter, RewindF, SaveFrame, SetCurrentFrame, SetErrorMode, SetProcessMode,
   SetWagonID, SetWagonNumberList, ShowWindow, ShowWindowOwn, WriteFrame};
 
